@@ -43,7 +43,7 @@ namespace AForge.Imaging
             image = rgb;
         }
 
-        // A new gray image, or a gray image, whose pixel (x, y) is value(x, y).
+        // NewGray makes a gray-ramp 8bpp image, and Write sets its pixel (x, y) to value(x, y).
         internal static Bitmap NewGray(Size size, Func<int, int, byte> value)
         {
             Bitmap gray = new Bitmap(size.Width, size.Height, PixelFormat.Format8bppIndexed);
@@ -91,8 +91,11 @@ namespace AForge.Imaging.Filters
         public Bitmap Apply(Bitmap image)
         {
             if (image.PixelFormat != PixelFormat.Format24bppRgb) throw new ArgumentException("Not 24bpp RGB");
-            return Image.NewGray(image.Size, (x, y) => (byte)System.Math.Round(
-                0.2126 * image.GetPixel(x, y).R + 0.7152 * image.GetPixel(x, y).G + 0.0722 * image.GetPixel(x, y).B));
+            return Image.NewGray(image.Size, (x, y) =>
+            {
+                Color c = image.GetPixel(x, y);
+                return (byte)System.Math.Round(0.2126 * c.R + 0.7152 * c.G + 0.0722 * c.B);
+            });
         }
     }
 
