@@ -76,14 +76,11 @@ namespace Synevel.WorkForm
                 
                     this.bRoi = true;
                     rcRoi = value;
-                // A rectangle reaching past any image edge is replaced by a fixed rectangle rather
-                // than rejected or clipped, and the ROI stays enabled either way.
+                // A rectangle reaching past any image edge is clipped to the image, and the ROI
+                // stays enabled either way.
                 if (rcRoi.X < 0 || rcRoi.Y < 0 || rcRoi.X + rcRoi.Width > width || rcRoi.Y + rcRoi.Height > height)
                 {
-                    rcRoi.X = 542;
-                    rcRoi.Y = 355;
-                    rcRoi.Width = 330;
-                    rcRoi.Height = 338;
+                    rcRoi.Intersect(new Rectangle(0, 0, width, height));
                 }
                 
             }

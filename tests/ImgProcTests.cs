@@ -34,13 +34,13 @@ public class ImgProcTests
     }
 
     [Fact]
-    public void RoiInsideIsKeptAndOnePastAnyEdgeIsReplaced()
+    public void RoiInsideIsKeptAndOnePastAnyEdgeIsClipped()
     {
         ImgProc proc = new ImgProc(Squares());
         foreach (Rectangle roi in new[] { new Rectangle(25, 25, 5, 5), new Rectangle(-1, 0, 5, 5), new Rectangle(0, -1, 5, 5), new Rectangle(26, 0, 5, 5), new Rectangle(0, 26, 5, 5) })
         {
             proc.SetROI = roi;
-            Assert.Equal(roi.X == 25 ? roi : new Rectangle(542, 355, 330, 338), proc.SetROI);
+            Assert.Equal(Rectangle.Intersect(roi, new Rectangle(0, 0, 30, 30)), proc.SetROI);
         }
     }
 
