@@ -118,7 +118,7 @@ namespace Synevel.WorkForm
                     // Cropping makes a separate bitmap, so the mean covers only the ROI pixels;
                     // that copy is disposed before returning.
                     Crop filterCrop = new Crop(rcRoi);
-                    imgTemp = (Bitmap)filterCrop.Apply(image);    
+                    imgTemp = filterCrop.Apply(image);    
                     statistics = new ImageStatistics(imgTemp);
                 }
 
